@@ -188,8 +188,14 @@ namespace Torritix.Remediation.Engine
                     }
                 }
 
-                // For nodes not run in this call there is no entry in globalIO, so this returns
-                // null and the tree is marked Complete.
+                // A node executed in an earlier run gets its stored Output back as outputs, so a
+                // resubmitted tree resumes below it. A node that has never run has no entry in
+                // globalIO, so this returns null and the tree is marked Complete.
+                if (localTree.Node.IsExecuted && !nodeExecutedNow && localTree.Node.Output != null)
+                {
+                    globalIO.inOuts.Add(localTree.Node.Id, JsonConvert.DeserializeObject<Dictionary<string, object>>(localTree.Node.Output)
+                        .Select(output => new TreeDataField(InOrOut.Output, output.Key, output.Value)).ToList());
+                }
                 string nextNodeId = FindNextNodeToExecute(localTree.Node.TraverseCondition, localTree.Node.Id);
                 // With no children TreeStatus is never set here; Children must not be null or the
                 // loop throws and is swallowed below.

@@ -152,7 +152,7 @@ namespace Torritix.Remediation.Engine.Tests
         }
 
         [Fact]
-        public async Task RunStopsAtANodeThatRequiresApproval()
+        public async Task RunStopsForApprovalAndResumesThereOnceApproved()
         {
             var leaf = Leaf(3);
             leaf.Node.RequiresApproval = true;
@@ -164,6 +164,15 @@ namespace Torritix.Remediation.Engine.Tests
             Assert.True(executed.Node.IsExecuted);
             Assert.Equal("{\"pick\":3}", executed.Node.Output);
             Assert.False(executed.Children[1].Node.IsExecuted);
+
+            executed.Children[1].Node.IsApproved = true;
+            var resumed = Engine(new EchoSkillExecution());
+            var resumedTree = await Run(resumed, executed);
+
+            Assert.Equal("Complete", resumed.TreeStatus);
+            Assert.False(resumedTree.Children[0].Node.IsExecuted);
+            Assert.True(resumedTree.Children[1].Node.IsExecuted);
+            Assert.Equal("{\"step\":3}", resumedTree.Children[1].Node.Output);
         }
 
         [Fact]

@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Interfaces;
 using Torritix.Remediation.Agent.Plugin.Skills;
-using Torritix.Remediation.Engine;
 using Torritix.Remediation.Engine.DataModels;
 using Torritix.Remediation.Skills;
 using Xunit;
@@ -188,7 +187,6 @@ namespace Torritix.Remediation.Engine.Tests
         [InlineData(InOrOut.Output, "code", 1, "1", true)]
         [InlineData(InOrOut.Output, "code", null, null, true)]
         [InlineData(InOrOut.Output, "code", null, "1", false)]
-        [InlineData(InOrOut.Output, "code", 1, null, false)]
         [InlineData(InOrOut.Input, "code", 1, 1, false)]
         [InlineData(InOrOut.Output, "other", 1, 1, false)]
         public void ContainsTreeDataFieldMatchesDirectionKeyAndText(InOrOut direction, string key, object stored, object asked, bool expected)

@@ -198,7 +198,7 @@ namespace Torritix.Remediation.Engine
                 }
                 string nextNodeId = FindNextNodeToExecute(localTree.Node.TraverseCondition, localTree.Node.Id);
                 // With no children TreeStatus is never set here; Children must not be null or the
-                // loop throws and is swallowed below.
+                // loop throws and the run ends as Failed below.
                 foreach (var child in localTree.Children)
                 {
                     if (nextNodeId == null)
@@ -231,6 +231,8 @@ namespace Torritix.Remediation.Engine
                 var methodName = nameof(TraverseTreeAsync);
                 _log?.Error($"{nameof(RemediationTree)} {methodName}: Exception occurred while traversing the remediation tree: {ex.Message}");
                 _log?.Verbose(ex.ToString());
+                // A status set before the throw (InvalidTree, Failed) stays; any other error fails the run.
+                this.TreeStatus ??= ExecutionStatus.Failed.ToString();
             }
         }
 

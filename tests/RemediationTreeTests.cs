@@ -140,13 +140,22 @@ namespace Torritix.Remediation.Engine.Tests
         }
 
         [Fact]
-        public async Task SkillReturningNullFailsTheRun()
+        public async Task SkillReturningNullOrANodeErrorFailsTheRun()
         {
             var engine = Engine(new NullSkillExecution());
 
             var executed = await Run(engine, RootPicking(2, Leaf(2)));
 
             Assert.Equal("Failed", engine.TreeStatus);
+            Assert.False(executed.Node.IsExecuted);
+
+            var tree = RootPicking(2, Leaf(2));
+            tree.Node.Input = null;
+            var erring = Engine(new EchoSkillExecution());
+
+            executed = await Run(erring, tree);
+
+            Assert.Equal("Failed", erring.TreeStatus);
             Assert.False(executed.Node.IsExecuted);
         }
 

@@ -277,20 +277,20 @@ namespace Torritix.Remediation.Engine
                     return null;
                 }
 
-                var tc = JObject.Parse(traverseCondition);
+                var rule = JObject.Parse(traverseCondition);
                 // Output keys are prefixed with the node id, so rules must name variables like
                 // "5|exitCode" for node 5.
-                IDictionary<string, object?> currentODI = new ExpandoObject();
+                IDictionary<string, object?> currentOutputs = new ExpandoObject();
                 foreach (var result in currentNodeIO)
                 {
                     if (result.InputOrOutput == InOrOut.Output)
-                        currentODI.Add(nodeId + "|" + result.Key, result.Value);
+                        currentOutputs.Add(nodeId + "|" + result.Key, result.Value);
                 }
 
-                JsonLogicEvaluator jE = new JsonLogicEvaluator(EvaluateOperators.Default);
+                JsonLogicEvaluator evaluator = new JsonLogicEvaluator(EvaluateOperators.Default);
                 // The rule's result is taken as the id of the next child, for example an "if"
                 // yielding 7 selects child 7.
-                object? retValue = jE.Apply(tc, currentODI);
+                object? retValue = evaluator.Apply(rule, currentOutputs);
                 if (retValue == null)
                 {
                     // Setting it to null clearly identifies the tree is completed execution.

@@ -25,20 +25,20 @@ namespace Torritix.Remediation.Engine.DataModels
                 return false;
             }
 
-            foreach (TreeDataField tdf1 in nodeIO)
+            foreach (TreeDataField field in nodeIO)
             {
-                if (tdf1.InputOrOutput == tdf.InputOrOutput && tdf1.Key == tdf.Key)
+                if (field.InputOrOutput == tdf.InputOrOutput && field.Key == tdf.Key)
                 {
                     // Both null counts as a match; only one null does not.
-                    if (tdf1.Value == null || tdf.Value == null)
+                    if (field.Value == null || tdf.Value == null)
                     {
-                        if (tdf1.Value != null || tdf.Value != null)
+                        if (field.Value != null || tdf.Value != null)
                             continue; // if only 1 value is null, continue to the next pair 
                         else return true;
                     }
 
                     // Compares by text, so the integer 1 and the string "1" match.
-                    if (tdf1.Value.ToString() == tdf.Value.ToString())
+                    if (field.Value.ToString() == tdf.Value.ToString())
                     {
                         return true; // found a matching field
                     }

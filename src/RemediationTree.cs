@@ -261,49 +261,41 @@ namespace Torritix.Remediation.Engine
 
         private string FindNextNodeToExecute(string traverseCondition, int nodeId)
         {
-            try
+            this.globalIO.inOuts.TryGetValue(nodeId, out List<TreeDataField> currentNodeIO);
+
+            // A node with no traverse condition ends the tree.
+            if (String.IsNullOrEmpty(traverseCondition))
             {
-                List<TreeDataField> currentNodeIO = new List<TreeDataField>();
-                this.globalIO.inOuts.TryGetValue(nodeId, out currentNodeIO);
-
-                // A node with no traverse condition ends the tree.
-                if (String.IsNullOrEmpty(traverseCondition))
-                {
-                    return null;
-                }
-
-                if (currentNodeIO == null || currentNodeIO.Count() == 0)
-                {
-                    return null;
-                }
-
-                var rule = JObject.Parse(traverseCondition);
-                // Output keys are prefixed with the node id, so rules must name variables like
-                // "5|exitCode" for node 5.
-                IDictionary<string, object?> currentOutputs = new ExpandoObject();
-                foreach (var result in currentNodeIO)
-                {
-                    if (result.InputOrOutput == InOrOut.Output)
-                        currentOutputs.Add(nodeId + "|" + result.Key, result.Value);
-                }
-
-                JsonLogicEvaluator evaluator = new JsonLogicEvaluator(EvaluateOperators.Default);
-                // The rule's result is taken as the id of the next child, for example an "if"
-                // yielding 7 selects child 7.
-                object? retValue = evaluator.Apply(rule, currentOutputs);
-                if (retValue == null)
-                {
-                    // Setting it to null clearly identifies the tree is completed execution.
-                    return null;
-                }
-                else
-                {
-                    return retValue.ToString();
-                }
+                return null;
             }
-            catch
+
+            if (currentNodeIO == null || currentNodeIO.Count == 0)
             {
-                throw;
+                return null;
+            }
+
+            var rule = JObject.Parse(traverseCondition);
+            // Output keys are prefixed with the node id, so rules must name variables like
+            // "5|exitCode" for node 5.
+            IDictionary<string, object?> currentOutputs = new ExpandoObject();
+            foreach (var result in currentNodeIO)
+            {
+                if (result.InputOrOutput == InOrOut.Output)
+                    currentOutputs.Add(nodeId + "|" + result.Key, result.Value);
+            }
+
+            JsonLogicEvaluator evaluator = new JsonLogicEvaluator(EvaluateOperators.Default);
+            // The rule's result is taken as the id of the next child, for example an "if"
+            // yielding 7 selects child 7.
+            object? retValue = evaluator.Apply(rule, currentOutputs);
+            if (retValue == null)
+            {
+                // Setting it to null clearly identifies the tree is completed execution.
+                return null;
+            }
+            else
+            {
+                return retValue.ToString();
             }
         }
 
@@ -358,10 +350,6 @@ namespace Torritix.Remediation.Engine
             catch (OperationCanceledException ex) when (ex.CancellationToken == cancellationToken)
             {
                 _log?.Error($"{nameof(RemediationTree)} {nameof(ExecuteSkill)}: Canceled skill execution.");
-                throw;
-            }
-            catch (Exception)
-            {
                 throw;
             }
         }

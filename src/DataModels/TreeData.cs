@@ -18,8 +18,7 @@ namespace Torritix.Remediation.Engine.DataModels
         /// </summary>
         public bool ContainsTreeDataField(int nodeId, TreeDataField tdf)
         {
-            List<TreeDataField> nodeIO = null;
-            this.inOuts.TryGetValue(nodeId, out nodeIO);
+            this.inOuts.TryGetValue(nodeId, out List<TreeDataField> nodeIO);
             if (nodeIO == null)
             {
                 return false;
